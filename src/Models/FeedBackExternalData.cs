@@ -1,0 +1,9 @@
+namespace UniversalCommunicatorPlugin.App.Models
+{
+    public class FeedBackExternalData
+    {
+        public string OrderId { get; set; }
+        public string OrganizationId { get; set; }
+
+    }
+}

@@ -1,0 +1,11 @@
+using UniversalCommunicatorClientLibrary;
+using Newtonsoft.Json;
+
+namespace UniversalCommunicatorPlugin.App.Models
+{
+    public class OrderExternalData<T>
+    {
+        [JsonProperty("data")]
+        public T Data { get; set; }
+    }
+}
