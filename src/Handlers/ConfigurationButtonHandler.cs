@@ -1,5 +1,4 @@
 using Awesome.Iiko.ViewSession;
-using Awesome.Iiko.ViewSession.ViewModels;
 using Clients.Bellissimo.Interfaces;
 using Clients.Bellissimo.Models;
 using LazyCache;

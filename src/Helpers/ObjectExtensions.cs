@@ -5,7 +5,6 @@ using System.Globalization;
 using System.IO;
 using System.Xml.Schema;
 using System.Xml.Serialization;
-using Awesome.Iiko.ViewSession.ViewModels;
 using Serilog.Debugging;
 
 namespace UniversalCommunicatorPlugin.App.Helpers

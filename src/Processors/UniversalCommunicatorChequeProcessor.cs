@@ -1,5 +1,4 @@
 using Awesome.Iiko.ViewSession;
-using Awesome.Iiko.ViewSession.ViewModels;
 using Clients.Bellissimo.Interfaces;
 using DynamicData;
 using Ninject;
@@ -25,7 +24,6 @@ using UniversalCommunicatorPlugin.App.Extensions;
 using UniversalCommunicatorPlugin.App.Helpers;
 using UniversalCommunicatorPlugin.App.Interfaces;
 using UniversalCommunicatorPlugin.App.Models;
-using UniversalCommunicatorPlugin.App.Models.Comparer;
 using UniversalCommunicatorPlugin.App.Services;
 using UniversalCommunicatorPlugin.App.Wpf.Views;
 

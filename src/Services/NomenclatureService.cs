@@ -6,8 +6,8 @@
  * until it succeeds, then writes the file, records the update time and refreshes the cache. The
  * GetProduct lookups read only the cache, and Stop removes it and ends the timer subscription.
  */
-using Clients.Ixtano.Interfaces;
-using Clients.Ixtano.Models;
+using Clients.Bellissimo.Interfaces;
+using Clients.Bellissimo.Models;
 using LazyCache;
 using Newtonsoft.Json;
 using Polly;
@@ -223,7 +223,7 @@ namespace UniversalCommunicatorPlugin.App.Services
                     this._logger?.Information("[{Service}] Run update nomenclature, last update {UpdateAt}", nameof(NomenclatureService), _lastUpdateNomenclature);
                     if (_lastUpdateNomenclature.AddHours(12) < DateTimeOffset.Now)
                     {
-                        _ = UpdateNomenclature();
+                        UpdateNomenclature();
                     }
                 }).DisposeWith(_disposable);
 

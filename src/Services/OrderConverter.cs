@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using UniversalCommunicatorPlugin.App.Interfaces;
 using UniversalCommunicatorPlugin.App.Models;
-using Clients.Ixtano.Interfaces;
-using Clients.Ixtano.Models;
+using Clients.Bellissimo.Interfaces;
+using Clients.Bellissimo.Models;
 using LazyCache;
 using Resto.Front.Api;
 using Resto.Front.Api.Data.Orders;
@@ -13,7 +13,7 @@ using UniversalCommunicatorClientLibrary.Models;
 using UniversalCommunicatorClientLibrary.Interfaces;
 using UniversalCommunicatorPlugin.App.Helpers;
 using UniversalCommunicatorPlugin.App.Extensions;
-using ProductDto = Clients.Ixtano.Models.ProductDto;
+using ProductDto = Clients.Bellissimo.Models.ProductDto;
 using Serilog;
 using Plugin.Extension;
 
@@ -23,12 +23,12 @@ internal class OrderConverter : IOrderConverter
 {
     private readonly INomenclatureService _nomenclatureService;
     private readonly IOrganizationClient _organization;
-    private readonly IIxtanoConfig _ixtanoConfig;
+    private readonly IBellissimoConfig _ixtanoConfig;
     private readonly IUniversalCommutatorConfig _universalCommutatorConfig;
     private readonly IAppCache _cache;
     private readonly IOperationService _operationService;
     private readonly ILogger _logger;
-    public OrderConverter(INomenclatureService nomenclatureService, IOperationService operationService, IOrganizationClient organization, IIxtanoConfig ixtanoConfig, IAppCache cache, IUniversalCommutatorConfig universalCommutatorConfig, ILogger logger)
+    public OrderConverter(INomenclatureService nomenclatureService, IOperationService operationService, IOrganizationClient organization, IBellissimoConfig ixtanoConfig, IAppCache cache, IUniversalCommutatorConfig universalCommutatorConfig, ILogger logger)
     {
         _nomenclatureService = nomenclatureService;
 
@@ -272,10 +272,10 @@ internal class OrderConverter : IOrderConverter
         if (order is IDeliveryOrder deliveryOrder)
         {
             if (deliveryOrder.OrderType.OrderServiceType == OrderServiceTypes.DeliveryPickUp)
-                return IxtanoAcceptFiscalDayHelper.AcceptFiscalChequeToday(organization.PickUpFiscalTimes);
-            return IxtanoAcceptFiscalDayHelper.AcceptFiscalChequeToday(organization.DeliveryFiscalTimes);
+                return BellissimoAcceptFiscalDayHelper.AcceptFiscalChequeToday(organization.PickUpFiscalTimes);
+            return BellissimoAcceptFiscalDayHelper.AcceptFiscalChequeToday(organization.DeliveryFiscalTimes);
         }
 
-        return IxtanoAcceptFiscalDayHelper.AcceptFiscalChequeToday(organization.DineInFiscalTimes);
+        return BellissimoAcceptFiscalDayHelper.AcceptFiscalChequeToday(organization.DineInFiscalTimes);
     }
 }
