@@ -5,6 +5,8 @@ using System.Runtime.CompilerServices;
 using Clients.Bellissimo.Clients;
 using Clients.Bellissimo.Models;
 using LazyCache;
+using LazyCache.Providers;
+using Microsoft.Extensions.Caching.Memory;
 using Resto.Front.Api.UI;
 using UniversalCommunicatorClientLibrary;
 using UniversalCommunicatorClientLibrary.Models;
@@ -77,7 +79,9 @@ namespace UniversalCommunicatorPlugin.App.Wpf.Models
         {
             var bellissimoConfig = GetBellissimoConfig();
             AccessMenuItems = Check(() => new MenuItemsClient(bellissimoConfig).GetMenuItems() is not null);
-            AccessOrganization = Check(() => new OrganizationClient(bellissimoConfig, new CachingService()).GetOrganization(TerminalId) is not null);
+            // Свой кэш, чтобы организация запрашивалась у сервиса, а не бралась из кэша плагина
+            var cache = new CachingService(new MemoryCacheProvider(new MemoryCache(new MemoryCacheOptions())));
+            AccessOrganization = Check(() => new OrganizationClient(bellissimoConfig, cache).GetOrganization(TerminalId) is not null);
             AccessUniversalCommunicator = Check(() => new UniversalCommunicatorClient(GetUniversalCommunicatorConfig()).CheckConnection());
         }
 
