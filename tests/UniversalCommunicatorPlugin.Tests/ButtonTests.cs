@@ -1,3 +1,4 @@
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace UniversalCommunicatorPlugin.Tests
@@ -30,8 +31,8 @@ namespace UniversalCommunicatorPlugin.Tests
             var printed = front.Run(Print, "2", Print, "1");
             Assert.Contains("right=\"№ 2\" />", printed);
             Assert.Contains("right=\"№ 1\" />", printed);
-            foreach (var sign in System.Text.RegularExpressions.Regex.Matches(paid, "Фискальный признак\" right=\"(\\d+)\""))
-                Assert.Contains(((System.Text.RegularExpressions.Match)sign).Groups[1].Value, printed);
+            foreach (Match sign in Regex.Matches(paid, "Фискальный признак\" right=\"(\\d+)\""))
+                Assert.Contains(sign.Groups[1].Value, printed);
 
             Assert.Contains("ERROR: Не удалось напечатать фискальные данные: Заказ №3 не был фискализирован", front.Run(Print, "3"));
             Assert.Contains("ERROR: Не удалось напечатать фискальные данные: Заказ №999 не найден", front.Run(Print, "999"));
