@@ -7,7 +7,6 @@ using System.IO;
 using System.Linq;
 using System.Reactive.Disposables;
 using System.Reactive.Subjects;
-using System.Xml.Serialization;
 using Clients.Bellissimo.Models;
 using Ninject;
 using Plugin.Extension;
@@ -25,6 +24,7 @@ using Serilog.Core;
 using Serilog.Events;
 using UniversalCommunicatorClientLibrary.Models;
 using UniversalCommunicatorPlugin;
+using UniversalCommunicatorPlugin.App.Extensions;
 
 namespace FrontStub
 {
@@ -67,12 +67,10 @@ namespace FrontStub
         }
 
         private static T ReadConfig<T>(string configsDirectory, string fileName, T defaultConfig)
+            where T : class
         {
             var path = Path.Combine(configsDirectory, fileName);
-            if (!File.Exists(path))
-                return defaultConfig;
-            using var reader = File.OpenText(path);
-            return (T)new XmlSerializer(typeof(T)).Deserialize(reader);
+            return File.Exists(path) ? File.ReadAllText(path).FromXml<T>() : defaultConfig;
         }
 
         /// <summary>Carries out each line; an exception that a plug-in call throws is printed and the next line follows.</summary>
