@@ -66,6 +66,9 @@ namespace UniversalCommunicatorPlugin.App.Helpers
         {
             try
             {
+                // Строка с префиксом 0x разбирается как шестнадцатеричная
+                if (src is string text && text.StartsWith("0x", StringComparison.OrdinalIgnoreCase))
+                    return Convert.ToUInt64(text, 16);
                 return src == null ? 0 : Convert.ToUInt64(src, CultureInfo.CurrentCulture);
             }
             catch
