@@ -76,7 +76,13 @@ namespace UniversalCommunicatorPlugin.App.Services
                         session.AddOrderExternalData(item.Key, item.ExternalData, false, order);
                         session.SubmitChanges();
 
-                        _saleResponseCache.Remove(item);
+                        // Only the entry that was written leaves the queue: newer data added
+                        // meanwhile for the same order stays for the next pass.
+                        _saleResponseCache.Edit(cache =>
+                        {
+                            if (cache.Lookup(item.Order) is { HasValue: true } queued && queued.Value == item)
+                                cache.Remove(item.Order);
+                        });
                     }
                     catch (ArgumentNullException ex)
                     {
@@ -84,7 +90,7 @@ namespace UniversalCommunicatorPlugin.App.Services
                     }
                     catch (Exception ex)
                     {
-                        PluginContext.Logger.Information(ex, "При попытки записи данных фискализации в заказ {0}:{1} произошел сбой: {2}", order.Number, order.Id, ex.Message);
+                        PluginContext.Logger.Information(ex, "При попытки записи данных фискализации в заказ {0}:{1} произошел сбой: {2}", order?.Number, item.Order, ex.Message);
                     }
                 }
 

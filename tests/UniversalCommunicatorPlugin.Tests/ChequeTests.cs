@@ -1,6 +1,13 @@
+using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading;
+using FrontStub;
+using Ninject;
+using Plugin.Extension;
+using UniversalCommunicatorPlugin.App.Interfaces;
+using UniversalCommunicatorPlugin.App.Models;
 using Xunit;
 
 namespace UniversalCommunicatorPlugin.Tests
@@ -29,6 +36,26 @@ namespace UniversalCommunicatorPlugin.Tests
                 stored = front.Run("order 1");
             }
             Assert.Contains(Receipts(output)[0].Split(' ')[2], stored);
+        }
+
+        [Fact]
+        public void FiscalDataIsStillWrittenAfterAnOrderLookupFailed()
+        {
+            using var front = new TestFront();
+            // an order that cannot be read makes the lookup of an order not in the list throw
+            ((List<Order>)front.Host.Operations.GetOrders()).Add(null);
+            ServiceProvider.Container.Get<IFiscalDataService>().AddFiscalInfo(new SendExternalData { Key = "UniversalCommunicator", ExternalData = "{}", Order = Guid.NewGuid() });
+            for (var i = 0; i < 30 && !front.Output.Contains("При попытки записи данных фискализации в заказ"); i++)
+                Thread.Sleep(500);
+
+            var receipt = Receipts(front.Run("open", "pay 1")).Single();
+            var stored = "";
+            for (var i = 0; i < 30 && !stored.Contains("UniversalCommunicator = "); i++)
+            {
+                Thread.Sleep(500);
+                stored = front.Run("order 1");
+            }
+            Assert.Contains(receipt.Split(' ')[2], stored);
         }
 
         [Fact]
