@@ -66,7 +66,7 @@ internal class OrderConverter : IOrderConverter
         cheque.SaleParams.Items = new List<SaleItem>();
         var amountCard = GetAmountPaymentType(order, PaymentTypeKind.Card);
         var amountCash = GetAmountPaymentType(order, PaymentTypeKind.Cash);
-        var amountCert = GetAmountPaymentType(order, default(PaymentTypeKind), containsName: "#");
+        var amountCert = GetAmountPaymentType(order, containsName: "#");
         var amountDiscount = GetAmountPaymentType(order, PaymentTypeKind.External, containsName: "SailPlay");
 
         foreach (var rootItem in order.Items)
@@ -115,11 +115,11 @@ internal class OrderConverter : IOrderConverter
     }
     private void SpreadDiscountOnOrder(ref SaleRequest cheque, long totalDiscount)
     {
-        var costPosition = cheque.SaleParams.Items.Sum(item => item.Price * (item.Amount / 1000) - item.Discount);
+        var costPosition = cheque.SaleParams.Items.Sum(item => item.Price - item.Discount);
         long remainder = 0;
         foreach (var item in cheque.SaleParams.Items)
         {
-            var thisDiscount = (long)Math.Truncate((item.Price * (item.Amount / 1000) - item.Discount) / (decimal)costPosition * totalDiscount);
+            var thisDiscount = (long)Math.Truncate((item.Price - item.Discount) / (decimal)costPosition * totalDiscount);
             item.Discount += thisDiscount;
             remainder += thisDiscount;
         }
@@ -128,13 +128,13 @@ internal class OrderConverter : IOrderConverter
             _logger.Fatal("Остаточная скидка была равной {RemDiscount}", delta);
         while (delta > 0)
         {
-            var firstItemWithMaxDiscount = cheque.SaleParams.Items.FindLast(item => item.Discount < item.Price * (item.Amount / 1000));
+            var firstItemWithMaxDiscount = cheque.SaleParams.Items.FindLast(item => item.Discount < item.Price);
             if (firstItemWithMaxDiscount is null)
             {
                 _logger.Fatal("Не удалось распределить оставшуюся скидку, т.к. все позиции в списке уже имеют максимально возможную для них скидку");
                 break;
             }
-            var additionalDiscount = Math.Min(delta, firstItemWithMaxDiscount.Price * (firstItemWithMaxDiscount.Amount / 1000) - firstItemWithMaxDiscount.Discount);
+            var additionalDiscount = Math.Min(delta, firstItemWithMaxDiscount.Price - firstItemWithMaxDiscount.Discount);
             firstItemWithMaxDiscount.Discount += additionalDiscount;
             delta -= additionalDiscount;
         }

@@ -41,6 +41,17 @@ namespace UniversalCommunicatorPlugin.Tests
             var sailPlay = Convert(front, Order(3, 10000, 10000, Pay("SailPlay бонусы", PaymentTypeKind.External, 10000), Pay("Карта", PaymentTypeKind.Card, 20000)));
             Assert.Equal(new long[] { 333333, 333333, 333334 }, sailPlay.SaleParams.Items.Select(item => item.Discount));
             Assert.All(sailPlay.SaleParams.Items, item => Assert.Equal(0, item.Other));
+
+            var externalCertificate = Convert(front, Order(3, 10000, 10000, Pay("Сертификат #8", PaymentTypeKind.External, 10000), Pay("Карта", PaymentTypeKind.Card, 20000)));
+            Assert.Equal(new long[] { 333333, 333333, 333334 }, externalCertificate.SaleParams.Items.Select(item => item.Other));
+
+            IOrder quantities = new Order
+            {
+                Payments = { Pay("SailPlay бонусы", PaymentTypeKind.External, 9000), Pay("Карта", PaymentTypeKind.Card, 21000) },
+                Products = { new ProductItem { Product = new Product { Id = Cola, Name = "Кола" }, Amount = 2, Cost = 20000, ResultSum = 20000, TaxPercent = 12 },
+                    new ProductItem { Product = new Product { Id = Cola, Name = "Кола" }, Amount = 0.5m, Cost = 10000, ResultSum = 10000, TaxPercent = 12 } }
+            };
+            Assert.Equal(new long[] { 600000, 300000 }, Convert(front, quantities).SaleParams.Items.Select(item => item.Discount));
         }
 
         [Fact]
