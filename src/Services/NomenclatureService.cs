@@ -69,6 +69,11 @@ namespace UniversalCommunicatorPlugin.App.Services
         /// </summary>
         private DateTimeOffset _lastUpdateNomenclature;
 
+        /// <summary>
+        /// Задача загрузки номенклатуры, которая повторяется до успеха
+        /// </summary>
+        private Task _updateTask = Task.CompletedTask;
+
         public NomenclatureService(ILogger logger, IAppCache cache, IMenuItemsClient menuItemsClient, IPluginIntegrationService pluginIntegrationService)
         {
             this._logger = logger;
@@ -117,10 +122,15 @@ namespace UniversalCommunicatorPlugin.App.Services
         {
             try
             {
+                // A download still retrying is not started a second time, so the timer does not
+                // pile up endless retry tasks while the menu service is unreachable.
+                if (!_updateTask.IsCompleted)
+                    return false;
+
                 // The task is not awaited, so the method returns right after scheduling it. The
                 // catch below sees only failures raised while scheduling, and the return value
                 // does not reflect the download.
-                Task.Run(
+                _updateTask = Task.Run(
                     () =>
                     {
                         // WaitAndRetryForever has no attempt limit. Any exception from the
@@ -165,8 +175,9 @@ namespace UniversalCommunicatorPlugin.App.Services
                         if (result != null)
                         {
                             // The cache is refreshed only after the file write, so a failed
-                            // attempt keeps the old cached data while the policy retries.
-                            _cache.Add(_nomenclatureKey, result);
+                            // attempt keeps the old cached data while the policy retries. The
+                            // data does not expire: the next download replaces it.
+                            _cache.Add(_nomenclatureKey, result, DateTimeOffset.MaxValue);
                         }
 
                         return true;
@@ -189,10 +200,19 @@ namespace UniversalCommunicatorPlugin.App.Services
                     using (var file = new System.IO.FileStream(_fileNomenclature, System.IO.FileMode.Open))
                     using (System.IO.TextReader json = new System.IO.StreamReader(file))
                     {
-                        var data = JsonConvert.DeserializeObject<NomenclatureData>(json.ReadToEnd());
+                        NomenclatureData data = null;
+                        try
+                        {
+                            data = JsonConvert.DeserializeObject<NomenclatureData>(json.ReadToEnd());
+                        }
+                        catch (JsonException ex)
+                        {
+                            this._logger.Information(ex, "[{Service}] Nomenclature file is corrupt: {ExMessage}", nameof(NomenclatureService), ex.Message);
+                        }
+
                         // A file stamped 08:00 is replaced by a download when Start runs at 20:01,
-                        // but is used as is at 19:59.
-                        if (data.UpdateAt.AddHours(12) < DateTimeOffset.Now)
+                        // but is used as is at 19:59. An empty or corrupt file is replaced too.
+                        if (data is null || data.UpdateAt.AddHours(12) < DateTimeOffset.Now)
                         {
                             // Both streams are closed before the update starts, because the update
                             // task reopens the same file with FileMode.Create.
@@ -205,7 +225,7 @@ namespace UniversalCommunicatorPlugin.App.Services
                         {
                             // A fresh file fills the cache directly and sets the update time that
                             // the timer compares against.
-                            _cache.Add(_nomenclatureKey, data);
+                            _cache.Add(_nomenclatureKey, data, DateTimeOffset.MaxValue);
                             _lastUpdateNomenclature = data.UpdateAt;
                         }
                     }
@@ -217,7 +237,8 @@ namespace UniversalCommunicatorPlugin.App.Services
 
                 // The timer first fires an hour after Start, and each tick downloads only when the
                 // last update is over twelve hours old. Until a first load succeeds, the update
-                // time keeps its default value, so every tick starts an update.
+                // time keeps its default value, so every tick asks for an update, which starts
+                // only when no download is still retrying.
                 _interval.Subscribe(_ =>
                 {
                     this._logger?.Information("[{Service}] Run update nomenclature, last update {UpdateAt}", nameof(NomenclatureService), _lastUpdateNomenclature);
@@ -231,8 +252,8 @@ namespace UniversalCommunicatorPlugin.App.Services
             }
             catch (Exception ex)
             {
-                // A failure reading or parsing the file is only logged. The subscription comes
-                // after the file handling, so in that case no timer is subscribed.
+                // A failure reading the file is only logged. The subscription comes after the file
+                // handling, so in that case no timer is subscribed.
                 this._logger.Information(ex, "[{Service}] Start worker is failed: {ExMessage}", nameof(NomenclatureService), ex.Message);
             }
 

@@ -1,5 +1,8 @@
 using System.IO;
+using System.Text.RegularExpressions;
 using System.Threading;
+using Clients.Bellissimo.Interfaces;
+using LazyCache;
 using Ninject;
 using Plugin.Extension;
 using UniversalCommunicatorPlugin.App.Interfaces;
@@ -28,6 +31,12 @@ namespace UniversalCommunicatorPlugin.Tests
             Assert.NotNull(ServiceProvider.Container.Get<INomenclatureService>().GetProduct(TestFront.Margherita));
             Thread.Sleep(1000);
             Assert.Equal(written, File.GetLastWriteTimeUtc(menuFile));
+
+            // a write cut short leaves a corrupt file: the next start downloads the menu again
+            front.Host.Dispose();
+            File.WriteAllText(menuFile, File.ReadAllText(menuFile).Substring(0, 40));
+            front.Start();
+            Assert.NotNull(ServiceProvider.Container.Get<INomenclatureService>().GetProduct(TestFront.Margherita));
         }
 
         [Fact]
@@ -37,6 +46,26 @@ namespace UniversalCommunicatorPlugin.Tests
             var output = front.Run("open", "open", "close", "close");
             Assert.Matches("(?s)NOTIFY: Смена успешно открыта.*ERROR: Произошел сбой при открытии смены.*"
                 + "NOTIFY: Смена успешно закрыта.*ERROR: Произошел сбой при закрытии смены", output);
+        }
+
+        [Fact]
+        public void SyncKeepsTheMenuCachedAndRetriesOneDownloadWhileTheMenuIsRefused()
+        {
+            using var front = new TestFront();
+            const string sync = "menu UC: Синхронизация данных Bellissimo EPOS";
+            var menuFile = Path.Combine(front.Configs, "Nomenclature.dat");
+            var written = File.GetLastWriteTimeUtc(menuFile);
+            ServiceProvider.Container.Get<IAppCache>().DefaultCachePolicy.DefaultCacheDurationSeconds = 1;
+            front.Run(sync);
+            for (var i = 0; i < 50 && File.GetLastWriteTimeUtc(menuFile) == written; i++)
+                Thread.Sleep(100);
+            Thread.Sleep(1500);
+            Assert.NotNull(ServiceProvider.Container.Get<INomenclatureService>().GetProduct(TestFront.Margherita));
+
+            ServiceProvider.Container.Get<IBellissimoConfig>().MenuToken = "wrong";
+            front.Run(sync, sync);
+            Thread.Sleep(2000);
+            Assert.Single(Regex.Matches(front.Output, "Get or write nomenclature data is failded"));
         }
 
         [Theory]
