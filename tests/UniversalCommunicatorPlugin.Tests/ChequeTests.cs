@@ -18,6 +18,18 @@ namespace UniversalCommunicatorPlugin.Tests
             Regex.Matches(output, "Номер чека\" right=\"(№ \\d+)\" />\\s*<pair left=\"Фискальный признак\" right=\"(\\d+)\"")
                 .Cast<Match>().Select(match => match.Groups[1].Value + " " + match.Groups[2].Value).ToArray();
 
+        /// <summary>The order's external data, once the fiscal data loop has written it (waits up to 15 s).</summary>
+        private static string StoredData(TestFront front, string number)
+        {
+            var stored = "";
+            for (var i = 0; i < 30 && !stored.Contains("UniversalCommunicator = "); i++)
+            {
+                Thread.Sleep(500);
+                stored = front.Run("order " + number);
+            }
+            return stored;
+        }
+
         [Fact]
         public void PaidOrdersPrintFiscalDataOnceAndStoreItOnTheOrder()
         {
@@ -29,13 +41,7 @@ namespace UniversalCommunicatorPlugin.Tests
 
             Assert.Equal(Receipts(output)[0], Receipts(front.Run("pay 1")).Single());
 
-            var stored = "";
-            for (var i = 0; i < 30 && !stored.Contains("UniversalCommunicator = "); i++)
-            {
-                Thread.Sleep(500);
-                stored = front.Run("order 1");
-            }
-            Assert.Contains(Receipts(output)[0].Split(' ')[2], stored);
+            Assert.Contains(Receipts(output)[0].Split(' ')[2], StoredData(front, "1"));
         }
 
         [Fact]
@@ -49,13 +55,7 @@ namespace UniversalCommunicatorPlugin.Tests
                 Thread.Sleep(500);
 
             var receipt = Receipts(front.Run("open", "pay 1")).Single();
-            var stored = "";
-            for (var i = 0; i < 30 && !stored.Contains("UniversalCommunicator = "); i++)
-            {
-                Thread.Sleep(500);
-                stored = front.Run("order 1");
-            }
-            Assert.Contains(receipt.Split(' ')[2], stored);
+            Assert.Contains(receipt.Split(' ')[2], StoredData(front, "1"));
         }
 
         [Fact]
