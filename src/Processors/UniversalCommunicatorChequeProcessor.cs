@@ -74,9 +74,7 @@ namespace UniversalCommunicatorPlugin.App.Processors
             if (order is IDeliveryOrder deliveryOrder && !string.IsNullOrEmpty(deliveryOrder.TryGetOrderExternalDataByKey("is_payment_changed")))
             {
                 _logger.Information("В памяти заказа {Num}:{Id} была информация о том, что в заказе сменился тип оплаты, будет произведена попытка сделать возврат и перефискализировать заказ", order.Number, order.Id);
-                var isRefunded1 = FiscalRefundHelper.TryRefundOrder(_client, _fiscalDataService, _orderConverter, order, _logger);
-
-                if (isRefunded1)
+                if (FiscalRefundHelper.TryRefundOrder(_client, _fiscalDataService, _orderConverter, order, _logger))
                 {
                     isRefunded = true;
                 }
