@@ -44,7 +44,7 @@ internal class OrderConverter : IOrderConverter
     public SaleRequest GetSaleRequest(ref IOrder order, bool isForce = false)
     {
         _logger.Information("Запущен метод сбора фискальных данных по заказу [{OrderNum}:{OrderId}]", order.Number, order.Id);
-        var _company = _organization.GetOrganization(_ixtanoConfig.TerminalId) ?? throw new ArgumentException($"Для теминала {_ixtanoConfig.TerminalId} не удалось получить данные по организации из сервиса Беллисимо");
+        var company = _organization.GetOrganization(_ixtanoConfig.TerminalId) ?? throw new ArgumentException($"Для теминала {_ixtanoConfig.TerminalId} не удалось получить данные по организации из сервиса Беллисимо");
 
         if (order is IDeliveryOrder deliveryOrder)
         {
@@ -59,10 +59,10 @@ internal class OrderConverter : IOrderConverter
         if (order.Payments.Any(paymentItem => paymentItem.Type.Name.Contains("*")))
             throw new ArgumentException("Заказ не был фискализирован", "TimeException");
         if (order.Payments.Any(x => x.Type.Kind == PaymentTypeKind.Cash) && !isForce)
-            if (!CheckAvailableTime(ref order, ref _company))
+            if (!CheckAvailableTime(ref order, ref company))
                 throw new TimeException($"Заказ не был фискализирован");
 
-        var cheque = new SaleRequest() { CompanyInn = _company.Inn, CompanyName = _company.Name, CompanyAddress = _company.Address, SaleParams = new SaleParams() };
+        var cheque = new SaleRequest() { CompanyInn = company.Inn, CompanyName = company.Name, CompanyAddress = company.Address, SaleParams = new SaleParams() };
         cheque.SaleParams.Items = new List<SaleItem>();
         var amountCard = GetAmountPaymentType(order, PaymentTypeKind.Card);
         var amountCash = GetAmountPaymentType(order, PaymentTypeKind.Cash);
