@@ -8,12 +8,12 @@ namespace UniversalCommunicatorPlugin.App.Helpers
 {
     public static class FiscalDataHelper
     {
-        public static Document GetFiscalData(SaleResponseInfo fiscalData, string casheNumber)
+        public static Document GetFiscalData(SaleResponseInfo fiscalData, string appletVersion)
         {
             Document document = new Document();
             document.Markup = new XElement("left");
             document.Markup.Add( new XElement("left", $"Фискальная информация"));
-            document.Markup.Add(new XElement("pair", new XAttribute("left", "Номер версии ВК"), new XAttribute("right", $"{casheNumber}")));
+            document.Markup.Add(new XElement("pair", new XAttribute("left", "Номер версии ВК"), new XAttribute("right", $"{appletVersion}")));
             document.Markup.Add(new XElement("pair", new XAttribute("left", "Серийный номер ФМ"), new XAttribute("right", $"{fiscalData.TerminalId}")));
             document.Markup.Add(new XElement("pair", new XAttribute("left", "Номер чека"), new XAttribute("right", $"№ {fiscalData.ReceiptSeq}")));
             document.Markup.Add(new XElement("pair", new XAttribute("left", "Фискальный признак"), new XAttribute("right", $"{fiscalData.FiscalSign}")));
