@@ -43,7 +43,7 @@ namespace UniversalCommunicatorPlugin.App.Handlers
         public ConfigurationButtonHandler(CompositeDisposable disposables, ILogger logger)
         {
             PluginContext.Operations.AddButtonToPluginsMenu("UC: Конфигурация", ShowConfigurationView).DisposeWith(disposables);
-            PluginContext.Operations.AddButtonToPluginsMenu("UC: Синхронизация данных Bellissimo EPOS", UpdateBellissimoDate).DisposeWith(disposables);
+            PluginContext.Operations.AddButtonToPluginsMenu("UC: Синхронизация данных Bellissimo EPOS", UpdateBellissimoData).DisposeWith(disposables);
 
             _logger = logger;
             _nomenclatureService = PluginContext.NomenclatureService;
@@ -54,7 +54,7 @@ namespace UniversalCommunicatorPlugin.App.Handlers
             _bellissimoConfig = PluginContext.Container.Get<IBellissimoConfig>();
         }
 
-        private void UpdateBellissimoDate((IViewManager viewManager, IReceiptPrinter receiptPrinter) obj)
+        private void UpdateBellissimoData((IViewManager viewManager, IReceiptPrinter receiptPrinter) obj)
         {
             try
             {
