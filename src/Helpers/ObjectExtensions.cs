@@ -83,7 +83,7 @@ namespace UniversalCommunicatorPlugin.App.Helpers
         /// </summary>
         /// <param name="src"> входной объект </param>
         /// <returns> int32 представляющий src </returns>
-        public static int TryToUInt32Parse(this object src)
+        public static int TryToInt32Parse(this object src)
         {
             try
             {

@@ -146,12 +146,12 @@ internal class OrderConverter : IOrderConverter
         if (value.FullAmountPosition == 0) return null;
         SaleItem result = new SaleItem()
         {
-            Amount = (value.Amount * 1000M).TryToUInt32Parse(),
+            Amount = (value.Amount * 1000M).TryToInt32Parse(),
             Barcode = value.Barcode ?? string.Empty,
             PackageCode = value.PackageCode ?? throw new ArgumentNullException("PackageCode", $"Значение packageCode для {value.Name}, не было получено от сервиса Ixtano"),
             Name = value.Name,
             Price = value.FullAmountPosition.toTiins(),
-            VatPercent = value.VatPercent.TryToUInt32Parse(),
+            VatPercent = value.VatPercent.TryToInt32Parse(),
             ClassCode = value.Ikpu,
             Discount = (value.FullAmountPosition - value.ResultAmount).toTiins(),
             Vat = (value.ResultAmount * 100).GetVatSum(value.VatPercent)
