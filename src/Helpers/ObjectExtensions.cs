@@ -111,7 +111,7 @@ namespace UniversalCommunicatorPlugin.App.Helpers
         {
             try
             {
-                return Convert.ToDecimal(sum) / (100 + Convert.ToDecimal(PercentValue)) * Convert.ToDecimal(PercentValue);
+                return sum / (100 + Convert.ToDecimal(PercentValue)) * Convert.ToDecimal(PercentValue);
             }
             catch
             {
