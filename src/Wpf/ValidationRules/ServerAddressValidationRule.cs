@@ -27,7 +27,7 @@ namespace UniversalCommunicatorPlugin.App.Wpf.ValidationRules
 
             try
             {
-                var builder = new UriBuilder(result);
+                _ = new UriBuilder(result);
                 return new ValidationResult(true, null);
             }
             catch (UriFormatException)
